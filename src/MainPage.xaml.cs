@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
 using System.Net;
 using JMapLibrary;
 
@@ -17,6 +18,7 @@ namespace CurrencyNow
         /// MainPage_Loaded and a 15 second timeout.
         /// </summary>
         private Popup popup = new Popup();
+        private ApplicationBar mainAppBar;
 
         // 建構函式
         public MainPage()
@@ -260,6 +262,27 @@ namespace CurrencyNow
         private void Pivot_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             setAppBar();
+        }
+
+        /// <summary>
+        /// The page's own app bar on the first pivot item, the HistoryAppBar resource on the second.
+        /// </summary>
+        private void setAppBar()
+        {
+            // 第一次呼叫時記下頁面自己的 app bar
+            if (this.mainAppBar == null)
+            {
+                this.mainAppBar = this.ApplicationBar;
+            }
+
+            if (this.Pivot.SelectedIndex == 0)
+            {
+                this.ApplicationBar = this.mainAppBar;
+            }
+            else
+            {
+                this.ApplicationBar = (ApplicationBar)this.Resources["HistoryAppBar"];
+            }
         }
 
         private void appbar_edit_Click(object sender, EventArgs e)
