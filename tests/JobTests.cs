@@ -138,15 +138,16 @@ public class JobTests
     public void trendPicksFromAndToSwapsAndReloads()
     {
         string storage = Start.freshStorage();
-        string[] screens = Start.run(storage, "pivot 1\ntap HistoryFromGrid\ntap ExchangeListbox 2\ntap HistoryToGrid\nback\nappbar 0\nappbar 1\nwait 4500\n");
-        Assert.Equal(28, rows(screens[2]).Length);
-        Assert.DoesNotContain(" USD ", screens[2]);
-        Assert.Contains("¥ 1 = $ 0.0131", screens[3]);
-        Assert.DoesNotContain(" JPY ", screens[4]);
-        Assert.Contains("$ 1 = ¥ 76.4350\n", screens[6].Split("image: flags/jpy.png")[0]);
-        Assert.Contains("chart/?from=USD&to=JPY&w=480", screens[6]);
-        Assert.Contains("更新成功", screens[7]);
-        Assert.DoesNotContain("更新成功", screens[8]);
+        // the start's failed fetch is over before the toast is read
+        string[] screens = Start.run(storage, "wait 3000\npivot 1\ntap HistoryFromGrid\ntap ExchangeListbox 2\ntap HistoryToGrid\nback\nappbar 0\nappbar 1\nwait 4500\n");
+        Assert.Equal(28, rows(screens[3]).Length);
+        Assert.DoesNotContain(" USD ", screens[3]);
+        Assert.Contains("¥ 1 = $ 0.0131", screens[4]);
+        Assert.DoesNotContain(" JPY ", screens[5]);
+        Assert.Contains("$ 1 = ¥ 76.4350\n", screens[7].Split("image: flags/jpy.png")[0]);
+        Assert.Contains("chart/?from=USD&to=JPY&w=480", screens[7]);
+        Assert.Contains("更新成功", screens[8]);
+        Assert.DoesNotContain("更新成功", screens[9]);
         Assert.Contains("chart/?from=USD&to=JPY&w=480", Start.run(storage, "pivot 1\n")[1]);
     }
 

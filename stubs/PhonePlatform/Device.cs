@@ -81,7 +81,7 @@ namespace PhonePlatform
         public string screen()
         {
             var s = new StringBuilder("== " + page.GetType().Name + "\n");
-            foreach (Popup p in Popup.open) s.Append("popup: " + p.Child?.GetType().Name + " " + line(p.Child) + "\n");
+            foreach (Popup p in Popup.open) s.Append(("popup: " + p.Child?.GetType().Name + " " + line(p.Child)).TrimEnd() + "\n");
             print(page, s);
             if (page.ApplicationBar != null)
                 s.Append("appbar: " + string.Join(" | ", page.ApplicationBar.Buttons.Cast<ApplicationBarIconButton>().Select((b, i) => i + " " + b.Text)) + "\n");
