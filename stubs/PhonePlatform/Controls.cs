@@ -130,6 +130,7 @@ namespace System.Windows.Controls
         // One copy of the template per item, with the item as its DataContext.
         private void makeContainers()
         {
+            foreach (FrameworkElement old in containers) old.release();
             containers.Clear();
             if (itemsSource != null && itemTemplate != null)
             {

@@ -80,6 +80,13 @@ namespace System.Windows
             }
         }
 
+        // Taken out of the tree for good: its bindings stop listening to their sources.
+        internal void release()
+        {
+            foreach (Binding b in bindings) b.release();
+            foreach (FrameworkElement c in children()) c.release();
+        }
+
         internal void raiseLoaded() { Loaded?.Invoke(this, new RoutedEventArgs()); }
         internal void raiseTap() { Tap?.Invoke(this, new GestureEventArgs()); }
         internal void raiseManipulationCompleted(ManipulationCompletedEventArgs e) { ManipulationCompleted?.Invoke(this, e); }

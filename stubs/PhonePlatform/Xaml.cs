@@ -171,12 +171,18 @@ namespace System.Windows
             object context = target.DataContext;
             if (source != context)
             {
-                if (source is INotifyPropertyChanged old) old.PropertyChanged -= changed;
+                release();
                 source = context;
                 if (context is INotifyPropertyChanged now && path != null) now.PropertyChanged += changed;
             }
             object value = context == null || path == null ? context : context.GetType().GetProperty(path)?.GetValue(context);
             property.SetValue(target, property.PropertyType == typeof(string) ? value?.ToString() : value);
+        }
+
+        internal void release()
+        {
+            if (source is INotifyPropertyChanged old) old.PropertyChanged -= changed;
+            source = null;
         }
 
         private void changed(object sender, PropertyChangedEventArgs e)
