@@ -131,6 +131,7 @@ namespace System.Data.Linq
     public sealed class Table<T> : IQueryable<T>, ITable where T : class
     {
         private static readonly PropertyInfo[] columns = typeof(T).GetProperties().Where(p => p.IsDefined(typeof(ColumnAttribute))).ToArray();
+        private static readonly string columnList = string.Join(", ", columns.Select(p => p.Name));
         private static readonly int key = Array.FindIndex(columns, p => p.GetCustomAttribute<ColumnAttribute>().IsPrimaryKey);
         private static readonly string name = typeof(T).GetCustomAttribute<TableAttribute>()?.Name ?? typeof(T).Name;
         private readonly DataContext context;
@@ -169,7 +170,7 @@ namespace System.Data.Linq
             {
                 using SqliteConnection c = context.open();
                 using SqliteCommand command = c.CreateCommand();
-                command.CommandText = "SELECT " + string.Join(", ", columns.Select(p => p.Name)) + " FROM " + name;
+                command.CommandText = "SELECT " + columnList + " FROM " + name;
                 using SqliteDataReader reader = command.ExecuteReader();
                 while (reader.Read())
                 {
@@ -198,7 +199,7 @@ namespace System.Data.Linq
             foreach (T row in inserts)
             {
                 object[] values = valuesOf(row);
-                execute(c, "INSERT INTO " + name + " (" + string.Join(", ", columns.Select(p => p.Name)) + ") VALUES (" + string.Join(", ", columns.Select((p, i) => "@p" + i)) + ")", values);
+                execute(c, "INSERT INTO " + name + " (" + columnList + ") VALUES (" + string.Join(", ", columns.Select((p, i) => "@p" + i)) + ")", values);
                 if (context.ObjectTrackingEnabled) loaded[values[key]] = (row, values);
             }
             inserts.Clear();
