@@ -172,8 +172,8 @@ namespace CurrencyNow
             performanceProgressBar.IsIndeterminate = true;
 
             WebRequest webRequest = WebRequest.Create(new Uri(currencyURI, UriKind.Absolute));
-            // ResponseCallback runs off the UI thread. Any work on controls must go through the
-            // dispatcher.
+            // ResponseCallback runs off the UI thread. Any work on controls or the datastore must go
+            // through the dispatcher.
             webRequest.BeginGetResponse(new AsyncCallback(ResponseCallback), webRequest);
             
         }
@@ -181,7 +181,7 @@ namespace CurrencyNow
         // 讀取網路回傳資料
         void ResponseCallback(IAsyncResult result)
         {
-            // Network errors, XML parse errors and missing attributes all land in the catch and
+            // Network errors, XML parse errors and missing attributes all land in a catch and
             // show the failure toast.
             try
             {
@@ -191,8 +191,19 @@ namespace CurrencyNow
                 using (var reader = new System.IO.StreamReader(stream))
                 {
                     string contents = reader.ReadToEnd();
-                    this.updateNetworkData(contents);
-                    Deployment.Current.Dispatcher.BeginInvoke(() => network_ok_toast());
+                    // The datastore and the models belong to the UI thread, so the data is applied there.
+                    Deployment.Current.Dispatcher.BeginInvoke(() =>
+                    {
+                        try
+                        {
+                            this.updateNetworkData(contents);
+                            network_ok_toast();
+                        }
+                        catch (Exception)
+                        {
+                            network_fail_toast();
+                        }
+                    });
                 }
             }
             catch (Exception)
@@ -231,7 +242,7 @@ namespace CurrencyNow
             // Saves the ratios just changed on the tracked Currency entities.
             App.datastore.SubmitChanges();
             
-            // Marshalled to the UI thread because it replaces and changes bound objects.
+            // Queued on the dispatcher, so the bound models reload after this update.
             Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
                 // 重新讀取 DataStore，確保 allCurrencyDict 及 displayCurrencyModel connected by reference
