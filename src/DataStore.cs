@@ -189,7 +189,7 @@ namespace CurrencyNow
                 if ((this._name != value))
                 {
                     this._name = value;
-                    this.OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("price"));
+                    this.OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs("name"));
                     // Also derives the flag image path, e.g. "JPY" becomes "flags/jpy.png". The
                     // value must not be null because ToLower is called on it.
                     this.flag = "flags/" + value.ToLower() + ".png";
