@@ -20,10 +20,10 @@ namespace CurrencyNow
 
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
         {
-            IDictionary<string, string> paramaters = NavigationContext.QueryString;
-            if (paramaters.ContainsKey("index"))
+            IDictionary<string, string> parameters = NavigationContext.QueryString;
+            if (parameters.ContainsKey("index"))
             {
-                index = int.Parse(paramaters["index"]);
+                index = int.Parse(parameters["index"]);
             }
         }
 

@@ -131,34 +131,34 @@ namespace CurrencyNow
             return currencyDict;
         }
 
-        public void Update(Currency g)
+        public void Update(Currency currency)
         {
             //-- workaround
             var records = from c in this.db.Currencies
-                          where c.name == g.name
+                          where c.name == currency.name
                           select c;
             // Inserts only when no row has this name. An existing row is saved only through change
             // tracking when SubmitChanges runs.
             if (records.Count() == 0)
             {
-                this.db.Currencies.InsertOnSubmit(g);
+                this.db.Currencies.InsertOnSubmit(currency);
             }
             this.db.SubmitChanges();
         }
 
         public void Update(Dictionary<String, Currency> dict)
         {
-            foreach (Currency g in dict.Values)
+            foreach (Currency currency in dict.Values)
             {
                 //-- workaround
                 var records = from c in this.db.Currencies
-                              where c.name == g.name
+                              where c.name == currency.name
                               select c;
                 // Same rule as the single-entity overload. All inserts are submitted together in
                 // one SubmitChanges after the loop.
                 if (records.Count() == 0)
                 {
-                    this.db.Currencies.InsertOnSubmit(g);
+                    this.db.Currencies.InsertOnSubmit(currency);
                 }
             }
             this.db.SubmitChanges();

@@ -141,11 +141,10 @@ namespace CurrencyNow
             // guard stops a second navigation.
             if ((sender as ListBox).SelectedItem != null)
             {
-                Currency selCurrency = (sender as ListBox).SelectedItem as Currency;
                 int index = (sender as ListBox).SelectedIndex;
                 // Passes the position in the list, not the currency name.
-                String navByName = "/CurrencyDialog.xaml?index=" + index;
-                NavigationService.Navigate(new Uri(navByName, UriKind.Relative));
+                String navByIndex = "/CurrencyDialog.xaml?index=" + index;
+                NavigationService.Navigate(new Uri(navByIndex, UriKind.Relative));
                 (sender as ListBox).SelectedIndex = -1;
             }
         }
@@ -220,11 +219,11 @@ namespace CurrencyNow
             // to attributes. A missing attribute throws here, and ResponseCallback catches it.
             XElement xelem = XElement.Parse(contents);
             App.datadate = xelem.Attribute("date").Value;
-            var newlyCurrnecy = from el in xelem.Elements("money")
+            var newlyCurrency = from el in xelem.Elements("money")
                                    select el;
 
             String name, ratio;
-            foreach (var el in newlyCurrnecy)
+            foreach (var el in newlyCurrency)
             {
                 name = el.Attribute("name").Value;
                 ratio = el.Attribute("to").Value;

@@ -132,7 +132,6 @@ namespace CurrencyNow
             if (listbox.SelectedItem != null)
             {
                 Currency selectedCurrency = listbox.SelectedItem as Currency;
-                int selectedIndex = listbox.SelectedIndex;
                 switch (this.callback)
                 {
                     case "add":
